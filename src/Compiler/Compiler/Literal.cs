@@ -1,0 +1,233 @@
+using System;
+using System.Reflection.Emit;
+using Elmerio.Sal.SymbolTable;
+
+namespace Elmerio.Sal.Compiler
+{
+    public class SALLiteral
+    {
+        private String mstrText;
+        private TokenDataType meDataType;
+        private bool mNegative = false;
+        private DataType mConvertedType;
+        private int mhItem;
+
+        public DataType ConvertedType
+        {
+            get { return mConvertedType;}
+        }
+
+        public TokenDataType DataType
+        {
+            get { return meDataType; }
+            set { meDataType = value; }
+        }
+
+        public bool Negative
+        {
+            get { return mNegative; }
+            set { mNegative = value; }
+        }
+
+        public String Text
+        {
+            get { return mstrText; }
+            set { mstrText = value; }
+        }
+
+
+        public void Analyze(int hItem, bool arrayIdx)
+        {
+            mhItem = hItem;
+
+            switch (meDataType)
+            {
+                    // Decide what the data type of this literal is.
+                    // Store that information as a converted type.
+                    case TokenDataType.TokenDataint:
+                        if (!arrayIdx)
+                            mConvertedType = DataType.Number;
+                        else
+                            mConvertedType = DataType.Long;
+                    break;
+
+                    case TokenDataType.TokenDataDate:
+                        mConvertedType = DataType.Date;
+                    break;     
+
+                    case TokenDataType.TokenDataDecimal:
+                    case TokenDataType.TokenDataFloat:
+                        mConvertedType = DataType.SalNumber;
+                        break;
+
+                    case TokenDataType.TokenDatastring:
+                        mConvertedType = DataType.String;
+                     break;
+            }
+        }
+
+        public void Analyze(int hItem)
+        {
+            Analyze(hItem, false);
+        }
+
+        // Load up the literal as a constant.
+        public bool EmitLoad()
+        {
+            string strTime = "";
+            string[] date_segs, time_segs;
+            long val;
+            int loop;
+
+            switch (meDataType)
+            {
+                case TokenDataType.TokenDatastring:
+                    // This code escapes any existing y newline characters in the string, so that
+                    // the string literal is not broken over multiple lines..
+                    CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldstr, "\"" + mstrText.Replace(Environment.NewLine, "\\n") + "\"", mhItem);
+                    break;
+                case TokenDataType.TokenDataint:
+                    if (mConvertedType == DataType.Number)
+                    {
+                        CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I8, mstrText, mhItem);
+                    }
+                    else
+                    {
+                        CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4, mstrText, mhItem);
+                    }
+                    break;
+                case TokenDataType.TokenDataDecimal:
+                case TokenDataType.TokenDataFloat:
+                    // These get converted to a double (real).  This is a pain in the too.  We
+                    // have a string with some unknown number of digits after the decimal.  
+                    // In SAL, these get created by the 'construct(Number)' function.
+                    int indexOfDouble = mstrText.IndexOf(".");
+                    long lowWord;
+                    string strNum = mstrText.Replace(".", "");
+                    
+                    lowWord = Convert.ToInt64(strNum);
+                    CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4, "0x" + lowWord.ToString("x"), mhItem);        // This is the low order word
+                    CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4_0, mhItem);        // This is the mid order word, which is always 0
+                    CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4_0, mhItem);        // This is the high order word, which is always 0
+                    
+                    // Load the sign.  This one is kind of useless..
+                    if (mNegative)
+                        CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4_1, mhItem);
+                    else
+                        CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4_0, mhItem);
+
+                    // Load the 8 bit unsigned integer that has the exponent.  This is just going
+                    // to be the distance of the decimal from the final digit of the number, I'd
+                    // think, right?
+                    if (indexOfDouble >= 0)
+                        CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4_S, (strNum.Length - indexOfDouble).ToString(), mhItem);
+                    else
+                        CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4_0, mhItem);
+
+                    // And finally, construct a new decimal..
+                    CompilationContext.EmitEngine.AddCodeLine(OpCodes.Newobj, "instance void [mscorlib]System.Decimal::.ctor(int32, int32, int32, bool, uint8)", mhItem);
+                    break;
+
+                case TokenDataType.TokenDataDate:
+                    // Assumption..  because I am lazy.  The split method will only emit the Y, M and D
+                    // which is the first three.  Anything emitted after that is going to be either
+                    // the hour, or the hour minute.  Not done to generic hour:minute:second right now.
+                    strTime = mstrText.Replace('-', ',');
+                    date_segs = strTime.Split(',');
+                    if (date_segs.Length >= 3)
+                    {
+                        // We are going to have trouble detecting two digit integers here because
+                        // they get loaded off the stack with a trailing 'i4.s'  %#$@#$%@##$.
+                        for (loop = 0; loop < 3; loop++)
+                        {
+                            val = Convert.ToInt64(date_segs[loop]);
+                            if (val < 127)
+                                CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4_S, val.ToString(), mhItem);
+                            else
+                                CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4, "0x" + val.ToString("x"), mhItem);
+                        }
+
+                        if (date_segs.Length == 4)
+                        {
+                            // Add the hour and the minutes..
+                            time_segs = date_segs[3].Split('.');
+
+                            for (loop = 0; loop < time_segs.Length; loop++)
+                            {
+                                val = Convert.ToInt64(time_segs[loop]);
+                                if (val < 127)
+                                    CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4_S, val.ToString(), mhItem);
+                                else
+                                    CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4, "0x" + val.ToString("x"), mhItem);
+                            }
+
+                            // I don't think this is ever actually possible.. but..
+                            if (time_segs.Length < 4)
+                                CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4_0, mhItem);
+
+                            CompilationContext.EmitEngine.AddCodeLine(OpCodes.Newobj, "instance void [mscorlib]System.DateTime::.ctor(int32, int32, int32, int32, int32, int32, int32)", mhItem);
+                        }
+                        else
+                            CompilationContext.EmitEngine.AddCodeLine(OpCodes.Newobj, "instance void [mscorlib]System.DateTime::.ctor(int32, int32, int32)", mhItem);
+                    }
+                    break;
+            }
+
+            return true;
+        }
+
+        // This function is for resolving constant values in the compiler.  
+        // This is used for default parameters right now.  I haven't
+        // decided if it is exclusively used for that purpose or not.
+        // This returns a string, because it is faster.
+        public string ResolveConstant(DataType constType, int hItem)
+        {
+            mhItem = hItem;
+            switch (constType)
+            {
+                case DataType.String:
+                    if (meDataType != TokenDataType.TokenDatastring)
+                    {
+                        CompilationContext.ErrorEngine.Add(new ErrorItem(ErrorCode.CompileInvalidConstantType, ErrorSeverity.SevereError, mhItem, ""));
+                        return "";
+                    }
+
+                    break;
+                case DataType.Number:
+                case DataType.SalNumber:
+                    if ((meDataType == TokenDataType.TokenDataDate) || (meDataType == TokenDataType.TokenDatastring))
+                    {
+                        CompilationContext.ErrorEngine.Add(new ErrorItem(ErrorCode.CompileInvalidConstantType, ErrorSeverity.SevereError, mhItem, ""));
+                        return "";
+                    }
+
+                    // Special case..  if the data type is TokenDatahex, then we want to resolve the 
+                    // value to a true integer, so the assignment can fit in a Number or a Long
+                    // or whatever..
+                    if (meDataType == TokenDataType.TokenDataHex)
+                    {
+                        string strVal;
+                       
+                        strVal = Convert.ToInt32(mstrText, 16).ToString();
+                        return strVal;
+                    }
+
+                    break;
+                case DataType.Date:
+                    if (meDataType != TokenDataType.TokenDataDate)
+                    {
+                        CompilationContext.ErrorEngine.Add(new ErrorItem(ErrorCode.CompileInvalidConstantType, ErrorSeverity.SevereError, mhItem, ""));
+                        return "";
+                    }
+                    break;
+                case DataType.Boolean:
+                    // This can load a TRUE or FALSE as a string.
+                    // It shouldn't ever fail..
+                    break;
+
+            }
+
+            return mstrText;
+        }
+    }
+}

@@ -1,0 +1,80 @@
+namespace Elmerio.Sal.Compiler
+{    public enum ErrorCode
+    { 
+        ClassSymbolNotFound = 1,
+        SyntaxError,
+        ParserErrMissingParen,
+        ParserErrLeftExpNotRef,
+        ParserErrMissingEQIn,
+        ParserErrExtraTokens,
+        ParserErrMissingOperand,
+        ParserErrMissingCloseBrack,
+        ParserErrMissingIntegerAfterPound,
+        ParserErrMissingIDInRef,
+        ParserErrMissingDot,
+        ParserErrMisc,
+        CompileUnsupportedReference,
+        CompileReferenceUnknown,
+        CompileNoDottedReferences,
+        CompileNoReturnValueSpecified,
+        CompileIllegalTypeInteraction,
+        CompileWrongNumberOfArguments,
+        CompileNonReferencePassedByRef,
+        CompileInvalidConstantType,
+        CompileInvalidConstantRef,
+        CompileInvalidConcat,
+        CompileNumericRequired,
+        CompileIllegalComparison,
+        CompileInvalidAssignment,
+        CompileInvalidArgType,
+        CompileUnsupportedSalFcn,
+        BranchElseNoMatchingIf,
+        BranchBreakWithNoLoop,
+        BranchBreakWithNoLoopForLabel,
+        BranchCaseWithNoSelect,
+        CompileUnknownMessage,
+        CompileMsgNotSupported,
+        CompileInvalidArrayIndex,
+        CompileDuplicateMessage,
+        CompileMsgNotNumeric,
+        CompileTempNoClassesAllowed,
+        CompileTempNoMultipleInheritance,
+        CompileTempNoDoubleDot,
+        CompileTempNoStaticVars,
+
+        UKNOWNERROR = 1000, 
+        DOMPARENT_INVALID, 
+        DOMSETCURRENT_INVALID, 
+        DOMCURRENT_INVALID, 
+        MEMORY, 
+        PARENT_MISMATCH, 
+        NOTCODECOMPLETE,
+        CONSTANTNULL, 
+        ILLEGAL_SYMBOL, 
+        NOCLASSNAME, 
+        SYNTAXERROR, 
+        COMPILEREXCEPTION, 
+        LOADSYMBOLSEXCEPTION, 
+        EMITEXCEPTION, 
+        EMITOPEN, 
+        ASSEMBLE_EXCEPTION, 
+        ASSEMBLE_ERROR, 
+        NOPROPERTIES_LIST, 
+        NOVALUES_LIST, 
+        CELLTYPE, 
+        UNKNOWNCELLTYPE, 
+        ADDTABCONTROLS, 
+        ADDARRAYDIM, 
+        WPF_MANIFEST, 
+        COPYREQUIREDLIBS, 
+        BUILDCANCELED
+    }    //public enum ErrorCode
+
+    public enum ErrorSeverity {Warning, Error, SevereError, InternalError, Default};    //Default = use Default severity for the error code
+
+    public struct ErrorLookupItem
+    {
+        public ErrorSeverity DefaultSeverity;
+        public string Message;
+    }
+}    //namespace Elmerio.Sal.Compiler

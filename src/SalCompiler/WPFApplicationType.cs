@@ -1,0 +1,4 @@
+namespace Elmerio.Sal.Compiler
+{
+    public enum WPFApplicationType { Desktop, Browser };
+}
