@@ -17,7 +17,7 @@ namespace Elmerio.Sal.Compiler
         public static void CopyRequiredLibs(string outputPath)
         {
             string exePath = typeof(AssemblyUtils).Assembly.CodeBase;
-            exePath = exePath.Substring("file:///".Length);
+            exePath = new Uri(exePath).LocalPath;
             Directory.SetCurrentDirectory(new FileInfo(exePath).DirectoryName);
             
             if (!Directory.Exists(outputPath))
@@ -96,7 +96,7 @@ namespace Elmerio.Sal.Compiler
         {
             get
             {
-                return CompilationContext.CompileTarget == CompileTarget.Winform 
+                return CompilationContext.CompileTarget == CompileTarget.WinForm 
                     ? winformAssemblyCache
                     : wpfAssemblyCache;
             }

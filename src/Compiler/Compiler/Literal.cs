@@ -46,22 +46,22 @@ namespace Elmerio.Sal.Compiler
                     // Store that information as a converted type.
                     case TokenDataType.TokenDataint:
                         if (!arrayIdx)
-                            mConvertedType = DataType.Number;
+                            mConvertedType = SymbolTable.DataType.Number;
                         else
-                            mConvertedType = DataType.Long;
+                            mConvertedType = SymbolTable.DataType.Long;
                     break;
 
                     case TokenDataType.TokenDataDate:
-                        mConvertedType = DataType.Date;
+                        mConvertedType = SymbolTable.DataType.Date;
                     break;     
 
                     case TokenDataType.TokenDataDecimal:
                     case TokenDataType.TokenDataFloat:
-                        mConvertedType = DataType.SalNumber;
+                        mConvertedType = SymbolTable.DataType.SalNumber;
                         break;
 
                     case TokenDataType.TokenDatastring:
-                        mConvertedType = DataType.String;
+                        mConvertedType = SymbolTable.DataType.String;
                      break;
             }
         }
@@ -87,7 +87,7 @@ namespace Elmerio.Sal.Compiler
                     CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldstr, "\"" + mstrText.Replace(Environment.NewLine, "\\n") + "\"", mhItem);
                     break;
                 case TokenDataType.TokenDataint:
-                    if (mConvertedType == DataType.Number)
+                    if (mConvertedType == SymbolTable.DataType.Number)
                     {
                         CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I8, mstrText, mhItem);
                     }
@@ -185,7 +185,7 @@ namespace Elmerio.Sal.Compiler
             mhItem = hItem;
             switch (constType)
             {
-                case DataType.String:
+                case SymbolTable.DataType.String:
                     if (meDataType != TokenDataType.TokenDatastring)
                     {
                         CompilationContext.ErrorEngine.Add(new ErrorItem(ErrorCode.CompileInvalidConstantType, ErrorSeverity.SevereError, mhItem, ""));
@@ -193,8 +193,8 @@ namespace Elmerio.Sal.Compiler
                     }
 
                     break;
-                case DataType.Number:
-                case DataType.SalNumber:
+                case SymbolTable.DataType.Number:
+                case SymbolTable.DataType.SalNumber:
                     if ((meDataType == TokenDataType.TokenDataDate) || (meDataType == TokenDataType.TokenDatastring))
                     {
                         CompilationContext.ErrorEngine.Add(new ErrorItem(ErrorCode.CompileInvalidConstantType, ErrorSeverity.SevereError, mhItem, ""));
@@ -213,14 +213,14 @@ namespace Elmerio.Sal.Compiler
                     }
 
                     break;
-                case DataType.Date:
+                case SymbolTable.DataType.Date:
                     if (meDataType != TokenDataType.TokenDataDate)
                     {
                         CompilationContext.ErrorEngine.Add(new ErrorItem(ErrorCode.CompileInvalidConstantType, ErrorSeverity.SevereError, mhItem, ""));
                         return "";
                     }
                     break;
-                case DataType.Boolean:
+                case SymbolTable.DataType.Boolean:
                     // This can load a TRUE or FALSE as a string.
                     // It shouldn't ever fail..
                     break;

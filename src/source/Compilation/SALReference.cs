@@ -630,7 +630,7 @@ namespace Elmerio.Sal.Compiler
 					SALLanguageFunction	fcn = foundItem as SALLanguageFunction;
 
 					string		library = 
-						CompilationContext.CompileTarget == CompileTargetRuntime.WindowsForms3X ?
+						CompilationContext.CompileTarget == CompileTarget.WinForm ?
 						fcn.RuntimeLibrary :
 						fcn.WpfRuntimeLibrary;
 
