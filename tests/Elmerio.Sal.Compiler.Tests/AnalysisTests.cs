@@ -1,3 +1,4 @@
+using System.Linq;
 using Elmerio.Sal.SymbolTable;
 using Xunit;
 
@@ -93,7 +94,7 @@ namespace Elmerio.Sal.Compiler.Tests
 
             Assert.Equal(new[] { ErrorCode.CompileInvalidAssignment, ErrorCode.CompileInvalidArgType,
                 ErrorCode.CompileWrongNumberOfArguments, ErrorCode.CompileInvalidConcat },
-                System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(CompilationContext.ErrorEngine.Items, e => e.Code)));
+                CompilationContext.ErrorEngine.Items.Select(e => e.Code));
         }
     }
 }
