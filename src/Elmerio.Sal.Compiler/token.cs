@@ -115,7 +115,7 @@ namespace Elmerio.Sal.Compiler
                     case "#":
                         break;
                     case "|":
-                        if (lChrPos + 1 <= lStrInputLen)
+                        if (lChrPos + 1 < lStrInputLen)
                         {
                             if (strInput.Substring(lChrPos + 1, 1) == "|")
                             {
@@ -126,7 +126,7 @@ namespace Elmerio.Sal.Compiler
                         break;
                     case "<":
                     case ">":
-                        if (lChrPos + 1 <= lStrInputLen)
+                        if (lChrPos + 1 < lStrInputLen)
                         {
                             if (strInput.Substring(lChrPos + 1, 1) == "=")
                             {

@@ -26,6 +26,11 @@ namespace Elmerio.Sal.Compiler.Tests
                 "TokenLiteral TokenDataDate 2024-05-01",
                 "TokenComment TokenDataNone  done",
             }, tokens);
+
+            tokenizer = new Tokenizer();
+            tokenizer.Tokenize("nA >");
+            Assert.Equal(new[] { "TokenIdentifier nA", "TokenOperator >" },
+                tokenizer.Tokens.Cast<Token>().Select(t => t.TokenType + " " + t.Text).ToArray());
         }
 
         [Fact]
