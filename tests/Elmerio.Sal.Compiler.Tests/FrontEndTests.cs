@@ -8,10 +8,13 @@ namespace Elmerio.Sal.Compiler.Tests
         [Fact]
         public void TokenizeGivesEachKindOfToken()
         {
-            Tokenizer tokenizer = new Tokenizer();
-            tokenizer.Tokenize("nTotal <= 10 != x\t|| 'a b' 3.5 0x1F 2024-05-01 ! done");
+            string[] Tokens(string line)
+            {
+                Tokenizer tokenizer = new Tokenizer();
+                tokenizer.Tokenize(line);
+                return tokenizer.Tokens.Cast<Token>().Select(t => t.TokenType + " " + t.DataType + " " + t.Text).ToArray();
+            }
 
-            string[] tokens = tokenizer.Tokens.Cast<Token>().Select(t => t.TokenType + " " + t.DataType + " " + t.Text).ToArray();
             Assert.Equal(new[]
             {
                 "TokenIdentifier TokenDataNone nTotal",
@@ -25,12 +28,9 @@ namespace Elmerio.Sal.Compiler.Tests
                 "TokenLiteral TokenDataHex 0x1F",
                 "TokenLiteral TokenDataDate 2024-05-01",
                 "TokenComment TokenDataNone  done",
-            }, tokens);
+            }, Tokens("nTotal <= 10 != x\t|| 'a b' 3.5 0x1F 2024-05-01 ! done"));
 
-            tokenizer = new Tokenizer();
-            tokenizer.Tokenize("nA >");
-            Assert.Equal(new[] { "TokenIdentifier nA", "TokenOperator >" },
-                tokenizer.Tokens.Cast<Token>().Select(t => t.TokenType + " " + t.Text).ToArray());
+            Assert.Equal(new[] { "TokenIdentifier TokenDataNone nA", "TokenOperator TokenDataNone >" }, Tokens("nA >"));
         }
 
         [Fact]
