@@ -304,8 +304,8 @@ namespace Elmerio.Sal.Compiler
 
         private void AnalyzeOperationConcat(DataType type1, DataType type2)
         {
-            if (type1 == DataType.DSTRING ||
-             type1 == DataType.DSTRING)
+            if (type1 == DataType.DSTRING &&
+             (type2 == DataType.DSTRING || type2 == DataType.DCOLUMNREFSTRING))
             {
                 mCommonType = DataType.DSTRING;
                 mConvertedType = mCommonType;
@@ -1094,6 +1094,8 @@ namespace Elmerio.Sal.Compiler
                     return (decLeft * decRight).ToString();
                 case OperatorType.OpSub:
                     return (decLeft - decRight).ToString();
+                case OperatorType.OpUnaryMinus:
+                    return (-decLeft).ToString();
             }
             return "";
         }
@@ -1535,6 +1537,26 @@ namespace Elmerio.Sal.Compiler
                     break;
                 case OperatorType.OpSub:
                     EmitOperationSubtraction();
+                    break;
+                case OperatorType.OpUnaryMinus:
+                    // A literal operand loads its own sign (see Analyze).
+                    if (mOperand1.ExpressionType == ExpType.ExpTypeLiteral)
+                        break;
+                    if (mConvertedType == DataType.DDECIMAL)
+                        CompilationContext.EmitEngine.AddCodeLine(OpCodes.Call,
+                            "valuetype [mscorlib]System.Decimal " +
+                            "[SalNumberDate]AppConverters.SalCompatibility.SalSystem.SalDecimal::op_Explicit" +
+                            "(valuetype [SalNumberDate]AppConverters.SalCompatibility.SalSystem.SalDecimal)", mhItem);
+                    if (mConvertedType == DataType.DDECIMAL || mConvertedType == DataType.DNUM)
+                        CompilationContext.EmitEngine.AddCodeLine(OpCodes.Call,
+                            "valuetype [mscorlib]System.Decimal [mscorlib]System.Decimal::op_UnaryNegation(valuetype [mscorlib]System.Decimal)", mhItem);
+                    else
+                        CompilationContext.EmitEngine.AddCodeLine(OpCodes.Neg, mhItem);
+                    if (mConvertedType == DataType.DDECIMAL)
+                        CompilationContext.EmitEngine.AddCodeLine(OpCodes.Call,
+                            "valuetype [SalNumberDate]AppConverters.SalCompatibility.SalSystem.SalDecimal " +
+                            "[SalNumberDate]AppConverters.SalCompatibility.SalSystem.SalDecimal::op_Implicit" +
+                            "(valuetype [mscorlib]System.Decimal)", mhItem);
                     break;
             }
 

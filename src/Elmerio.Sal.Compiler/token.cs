@@ -137,7 +137,7 @@ namespace Elmerio.Sal.Compiler
                         break;
                     case ".":
                         // like: ".5"
-                        iOne = Tokenizer.Asc(strInput.Substring(lChrPos + 1, 1));
+                        iOne = lChrPos + 1 < lStrInputLen ? Tokenizer.Asc(strInput.Substring(lChrPos + 1, 1)) : 0;
                         if (iOne >= ANSI_0)
                         {
                             b = iOne > ANSI_9;
@@ -336,7 +336,7 @@ namespace Elmerio.Sal.Compiler
             do
             {
                 lChrPos = lChrPos + 1;
-                strCurr = strInput.Substring(lChrPos, 1);
+                strCurr = lChrPos < strInput.Length ? strInput.Substring(lChrPos, 1) : "";
                 switch (strCurr)
                 {
                     case "\"":
@@ -344,14 +344,14 @@ namespace Elmerio.Sal.Compiler
                         if (bEscape)
                         {
                             // SBL doesn't understand \' in a string, so replace it with '
-                            if (strTokenText + strInput.Substring(lRangeStart, lChrPos - lRangeStart - 1) + strCurr == "\"")
+                            if (strCurr == "\"")
                             {
-                                strTokenText = "\"\"";
+                                strTokenText = strTokenText + strInput.Substring(lRangeStart, lChrPos - lRangeStart - 1) + "\"\"";
                                 lRangeStart = lChrPos + 1;
                             }
                             else
                             {
-                                strTokenText = "'";
+                                strTokenText = strTokenText + strInput.Substring(lRangeStart, lChrPos - lRangeStart - 1) + "'";
                                 lRangeStart = lChrPos + 1;
                             }
                         }
@@ -441,21 +441,21 @@ namespace Elmerio.Sal.Compiler
             do
             {
                 lChrPos = lChrPos + 1;
-                strCurr = strInput.Substring(lChrPos, 1);
+                strCurr = lChrPos < strInput.Length ? strInput.Substring(lChrPos, 1) : "";
                 switch (strCurr)
                 {
                     case "\"":
                     case "'":
                         if (bEscape)
                         {
-                            if (strTokenText + strInput.Substring(lRangeStart, lChrPos - lRangeStart - 1) + strCurr == "\"")
+                            if (strCurr == "\"")
                             {
-                                strTokenText = "\\\"";
+                                strTokenText = strTokenText + strInput.Substring(lRangeStart, lChrPos - lRangeStart - 1) + "\\\"";
                                 lRangeStart = lChrPos + 1;
                             }
                             else
                             {
-                                strTokenText = "'";
+                                strTokenText = strTokenText + strInput.Substring(lRangeStart, lChrPos - lRangeStart - 1) + "'";
                                 lRangeStart = lChrPos + 1;
                             }
                         }
@@ -751,7 +751,7 @@ namespace Elmerio.Sal.Compiler
             while (!bDone)
             {
 
-                int iChr = Tokenizer.Asc(strInput.Substring(lChrPos, 1));
+                int iChr = lChrPos < lStrInputLen ? Tokenizer.Asc(strInput.Substring(lChrPos, 1)) : 0;
 
                 if (iChr >= ANSI_0 && iChr <= ANSI_9) 
                 {

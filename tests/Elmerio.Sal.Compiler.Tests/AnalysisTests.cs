@@ -91,9 +91,10 @@ namespace Elmerio.Sal.Compiler.Tests
             app.Statement(StatementType.StateCall, "SalStrLength(nPrice)", 2);
             app.Statement(StatementType.StateCall, "SalStrLength()", 3);
             app.Statement(StatementType.StateIf, "nPrice || sLabel", 4);
+            app.Statement(StatementType.StateIf, "sLabel || nPrice", 5);
 
             Assert.Equal(new[] { ErrorCode.CompileInvalidAssignment, ErrorCode.CompileInvalidArgType,
-                ErrorCode.CompileWrongNumberOfArguments, ErrorCode.CompileInvalidConcat },
+                ErrorCode.CompileWrongNumberOfArguments, ErrorCode.CompileInvalidConcat, ErrorCode.CompileInvalidConcat },
                 CompilationContext.ErrorEngine.Items.Select(e => e.Code));
         }
     }

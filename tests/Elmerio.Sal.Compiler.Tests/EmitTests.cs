@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection.Emit;
 using System.Text.RegularExpressions;
 using Elmerio.Sal.SymbolTable;
 using Xunit;
@@ -40,6 +41,7 @@ namespace Elmerio.Sal.Compiler.Tests
                 Emit(app, StatementType.StateDefault, "", 13);
                 Emit(app, StatementType.StateSet, "bOk = FALSE", 14);
                 Emit(app, StatementType.StateReturn, "nTotal", 15);
+                CompilationContext.EmitEngine.AddCodeBranch(OpCodes.Br, EmitEngine.END_OF_FUNCTION_WITH_RETURN, 15);
             });
 
             Assert.Empty(CompilationContext.ErrorEngine.Items);
@@ -54,10 +56,25 @@ namespace Elmerio.Sal.Compiler.Tests
             Dictionary<string, string> lines = Regex.Matches(il, @"(IL_[0-9a-f]{4}): (\S+)").ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value);
             List<string[]> branches = Regex.Matches(il, @"(IL_[0-9a-f]{4}): (br|brtrue|beq) +(\S*)")
                 .Select(m => new[] { m.Groups[2].Value, m.Groups[3].Value }).ToList();
-            Assert.Equal(new[] { "brtrue", "br", "br", "brtrue", "br", "br", "beq", "br", "br", "br", "br" }, branches.Select(b => b[0]));
+            Assert.Equal(new[] { "brtrue", "br", "br", "brtrue", "br", "br", "beq", "br", "br", "br", "br", "br" }, branches.Select(b => b[0]));
             Assert.All(branches, b => Assert.True(lines.ContainsKey(b[1]), b[1] + " is not a label"));
-            Assert.Equal("ret", lines[branches.Last()[1]]);
+            Assert.Equal("ret", lines[branches[^2][1]]);
+            Assert.Equal("ldc.i4.0", lines[branches[^1][1]]);
             Assert.Matches(@"ldc.i4.0\s+IL_\w+: newobj   instance void \[mscorlib\]System.Decimal::.ctor\(int32\)\s+IL_\w+: call\s+valuetype", il);
+
+            app.Table.Add(new SALSymbol("REBATE", SymbolType.globalCode, DataType.currency, null) { Value = "-5000000000.5" });
+            il = app.Emit(() =>
+            {
+                Emit(app, StatementType.StateSet, "nTotal = -nPrice * -5", 1);
+                Emit(app, StatementType.StateSet, "nTotal = REBATE + 5000000000.5", 2);
+                Emit(app, StatementType.StateSet, "bOk = 2024-05-01-10.30.00.123456 = 2024-05-01", 3);
+            });
+            Assert.Empty(CompilationContext.ErrorEngine.Items);
+            Assert.Matches(@"ldarg   nPrice\s+IL_\w+: call .*op_Explicit.*\s+IL_\w+: call .*Decimal::op_UnaryNegation.*\s+IL_\w+: call .*op_Implicit.*\s+IL_\w+: ldc.i8   -5", il);
+            string bits = @"ldc.i4   0xa43b7405\s+IL_\w+: ldc.i4   0xb\s+IL_\w+: ldc.i4.0\s+IL_\w+: ";
+            Assert.Matches(bits + @"ldc.i4.1\s+IL_\w+: ldc.i4.s   1\s", il);
+            Assert.Matches(bits + @"ldc.i4.0\s+IL_\w+: ldc.i4.s   1\s", il);
+            Assert.Matches(@"ldc.i4.s   0\s+IL_\w+: ldc.i4.s   123\s+IL_\w+: newobj", il);
         }
 
         private static SALStatement Emit(DemoApp app, StatementType type, string line, int hItem, int jump = 0, int jump2 = 0)
@@ -87,6 +104,7 @@ namespace Elmerio.Sal.Compiler.Tests
             DemoApp app = new DemoApp();
             Assert.Equal("5", app.Expression("(MAX_ITEMS - 5) / 3").ResolveConstant(DataType.currency, app.Table, 1));
             Assert.Equal("AOrders", app.Expression("'A' || TITLE").ResolveConstant(DataType.String, app.Table, 2));
+            Assert.Equal("-15", app.Expression("-(MAX_ITEMS - 5)").ResolveConstant(DataType.currency, app.Table, 2));
             Assert.Empty(CompilationContext.ErrorEngine.Items);
 
             Assert.Equal("", app.Expression("TITLE").ResolveConstant(DataType.currency, app.Table, 3));

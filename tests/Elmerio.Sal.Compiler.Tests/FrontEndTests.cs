@@ -31,12 +31,22 @@ namespace Elmerio.Sal.Compiler.Tests
             }, Tokens("nTotal <= 10 != x\t|| 'a b' 3.5 0x1F 2024-05-01 ! done"));
 
             Assert.Equal(new[] { "TokenIdentifier TokenDataNone nA", "TokenOperator TokenDataNone >" }, Tokens("nA >"));
+            Assert.Equal(new[]
+            {
+                "TokenLiteral TokenDatastring it's",
+                "TokenLiteral TokenDatastring a \\\"b\\\"",
+                "TokenIdentifier TokenDataNone x",
+                "TokenOperator TokenDataNone .",
+            }, Tokens("'it\\'s' \"a \\\"b\\\"\" x."));
+            Assert.Equal("TokenIdentifier TokenDataNone x", Tokens("n = 0x").Last());
         }
 
         [Fact]
         public void TokenizeRefusesACharacterNoTokenTakes()
         {
             SALParseException e = Assert.Throws<SALParseException>(() => new Tokenizer().Tokenize("a @ b"));
+            Assert.Equal(ErrorCode.SyntaxError, e.FailureReason);
+            e = Assert.Throws<SALParseException>(() => new Tokenizer().Tokenize("s = 'open"));
             Assert.Equal(ErrorCode.SyntaxError, e.FailureReason);
         }
 

@@ -89,11 +89,11 @@ namespace Elmerio.Sal.Compiler
                 case TokenDataType.TokenDataint:
                     if (mConvertedType == SymbolTable.DataType.Number)
                     {
-                        CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I8, mstrText, mhItem);
+                        CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I8, (mNegative ? "-" : "") + mstrText, mhItem);
                     }
                     else
                     {
-                        CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4, mstrText, mhItem);
+                        CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4, (mNegative ? "-" : "") + mstrText, mhItem);
                     }
                     break;
                 case TokenDataType.TokenDataDecimal:
@@ -106,8 +106,8 @@ namespace Elmerio.Sal.Compiler
                     string strNum = mstrText.Replace(".", "");
                     
                     lowWord = Convert.ToInt64(strNum);
-                    CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4, "0x" + lowWord.ToString("x"), mhItem);        // This is the low order word
-                    CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4_0, mhItem);        // This is the mid order word, which is always 0
+                    CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4, "0x" + ((int)lowWord).ToString("x"), mhItem);        // This is the low order word
+                    CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4, "0x" + ((int)(lowWord >> 32)).ToString("x"), mhItem);        // This is the mid order word
                     CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4_0, mhItem);        // This is the high order word, which is always 0
                     
                     // Load the sign.  This one is kind of useless..
@@ -154,7 +154,7 @@ namespace Elmerio.Sal.Compiler
 
                             for (loop = 0; loop < time_segs.Length; loop++)
                             {
-                                val = Convert.ToInt64(time_segs[loop]);
+                                val = Convert.ToInt64(time_segs[loop]) / (loop == 3 ? 1000 : 1);    // microseconds to milliseconds
                                 if (val < 127)
                                     CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4_S, val.ToString(), mhItem);
                                 else
@@ -162,7 +162,7 @@ namespace Elmerio.Sal.Compiler
                             }
 
                             // I don't think this is ever actually possible.. but..
-                            if (time_segs.Length < 4)
+                            for (loop = time_segs.Length; loop < 4; loop++)
                                 CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4_0, mhItem);
 
                             CompilationContext.EmitEngine.AddCodeLine(OpCodes.Newobj, "instance void [mscorlib]System.DateTime::.ctor(int32, int32, int32, int32, int32, int32, int32)", mhItem);

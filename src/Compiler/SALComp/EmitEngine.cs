@@ -20,6 +20,7 @@ namespace Elmerio.Sal.Compiler
         private int mLineNumber;
         private DataType mFcnRetType;
         private List<string> mLocalVars;
+        private int mReturnValueIndex;
 
         /// <summary>
         /// Number of things emitted via Add or AddLineTag.
@@ -250,6 +251,7 @@ namespace Elmerio.Sal.Compiler
                 mCount++;
                 mCodeLines.Add(new EmitItem(0, ""));
             }
+            mReturnValueIndex = mCodeLines.Count;
             switch (mFcnRetType)
             {
                 case DataType.Number:
@@ -333,7 +335,7 @@ namespace Elmerio.Sal.Compiler
                     }
                     else if (mCodeLines[i].BranchhItem == END_OF_FUNCTION_WITH_RETURN)
                     {
-                        filename = mCodeLines[mCodeLines.Count - 2].GetLineNumber();
+                        filename = mCodeLines[mReturnValueIndex].GetLineNumber();
                     }
                     else
                     {

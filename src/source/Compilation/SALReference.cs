@@ -215,13 +215,13 @@ namespace Elmerio.Sal.Compiler
 							longVal =  Convert.ToInt64(mConvertedValue.Replace(".", ""));
 							//Load lo value
 							CompilationContext.EmitEngine.AddCodeLine(
-								OpCodes.Ldc_I4, "0x" +  longVal.ToString("x"), mhItem);
+								OpCodes.Ldc_I4, "0x" +  ((int)Math.Abs(longVal)).ToString("x"), mhItem);
 							//Load mid value
-							CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4_0, mhItem);
+							CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4, "0x" + ((int)(Math.Abs(longVal) >> 32)).ToString("x"), mhItem);
 							//Load hi value
 							CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4_0, mhItem);
 							//Load the sign value
-							CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4_0, mhItem);
+							CompilationContext.EmitEngine.AddCodeLine(longVal < 0 ? OpCodes.Ldc_I4_1 : OpCodes.Ldc_I4_0, mhItem);
 							//Load the scale
 							CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4_S, index.ToString(), mhItem);
 							// Call the decimal constructor
