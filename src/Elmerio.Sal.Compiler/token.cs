@@ -74,7 +74,7 @@ namespace Elmerio.Sal.Compiler
         /// <returns>bool denoting success.</returns>
         public bool Tokenize(string strInput, int lStartPos, ref int lEndPos)
         {
-            bool bInvalidChar;
+            bool bSuccess;
             string strTokenText;
             SalTokenType eTokenType;
             TokenDataType eTokenDataType;
@@ -85,7 +85,7 @@ namespace Elmerio.Sal.Compiler
             lStrInputLen = strInput.Length;
 
             lChrPos = lStartPos;
-            bInvalidChar = true;
+            bSuccess = true;
 
             if (lStrInputLen > lStartPos) 
             {
@@ -97,8 +97,7 @@ namespace Elmerio.Sal.Compiler
                 // probably talking about an operator or some
                 // such?
                 lAdvanceBy = 1;
-                int iOne;
-                bool b;
+                int iNextChr;
                 switch (strTokenText)
                 {
                     case "(":
@@ -137,20 +136,14 @@ namespace Elmerio.Sal.Compiler
                         break;
                     case ".":
                         // like: ".5"
-                        iOne = lChrPos + 1 < lStrInputLen ? Tokenizer.Asc(strInput.Substring(lChrPos + 1, 1)) : 0;
-                        if (iOne >= ANSI_0)
-                        {
-                            b = iOne > ANSI_9;
-                        }
-                        else
-                            b = true;
-                        if (!b)
+                        iNextChr = lChrPos + 1 < lStrInputLen ? Tokenizer.Asc(strInput.Substring(lChrPos + 1, 1)) : 0;
+                        if (iNextChr >= ANSI_0 && iNextChr <= ANSI_9)
                         {
                             // It's a number
-                            bInvalidChar = TokenizeNumber(strInput, ref eTokenDataType, lChrPos, ref lAdvanceBy, ref strTokenText);
+                            bSuccess = TokenizeNumber(strInput, ref eTokenDataType, lChrPos, ref lAdvanceBy, ref strTokenText);
                             eTokenType = SalTokenType.TokenLiteral;
                         }
-                        else if (iOne == ANSI_DOT)
+                        else if (iNextChr == ANSI_DOT)
                         {
                             // It's a "dot dot" (prob only occurs in a range?)
                             // like: ".5.2"
@@ -164,12 +157,7 @@ namespace Elmerio.Sal.Compiler
                         }
                         break;
                     case "!":
-                        if (strInput.Length > (lChrPos + 1))
-                        {
-                            b = strInput.Substring(lChrPos + 1, 1) != "=";
-                        }
-                        else b = true;
-                        if (!b)
+                        if (strInput.Length > (lChrPos + 1) && strInput.Substring(lChrPos + 1, 1) == "=")
                         {
                             strTokenText = "!=";
                             lAdvanceBy = 2;
@@ -184,13 +172,13 @@ namespace Elmerio.Sal.Compiler
                         }
                         break;
                     default:
-                        bInvalidChar = TokenizeNonOperator(strInput, 
+                        bSuccess = TokenizeNonOperator(strInput, 
                             ref eTokenType, ref eTokenDataType, 
                             ref strTokenText, lChrPos, ref lAdvanceBy);
                         break;
                 };
 
-                if (bInvalidChar)
+                if (bSuccess)
                 {
                     meTokenType = eTokenType;
                     meDataType = eTokenDataType;
@@ -199,7 +187,7 @@ namespace Elmerio.Sal.Compiler
                 }
             }
 
-            return bInvalidChar;
+            return bSuccess;
         }
 
         /// <summary> Utility routine that returns a string listing of this
@@ -323,7 +311,6 @@ namespace Elmerio.Sal.Compiler
             int lRangeStart;
             bool bEscape;
             string strCurr;
-            bool b;
 
             // String assumption: ' and " are different, so if we hit a ", we
             // only end on a "
@@ -395,12 +382,7 @@ namespace Elmerio.Sal.Compiler
                         bEscape = false;
                         break;
                 }
-                if (!bFoundQuote)
-                {
-                    b = strCurr != "";
-                }
-                else b = false;
-            } while (b);
+            } while (!bFoundQuote && strCurr != "");
 
             if (bFoundQuote)
             {
@@ -428,7 +410,6 @@ namespace Elmerio.Sal.Compiler
             int lRangeStart;
             bool bEscape;
             string strCurr;
-            bool b;
 
             // String assumption: ' and " are different, so if we hit a ", we
             // only end on a "
@@ -496,12 +477,7 @@ namespace Elmerio.Sal.Compiler
                         bEscape = false;
                         break;
                 }
-                if (!bFoundQuote)
-                {
-                    b = strCurr != "";
-                }
-                else b = false;
-            } while (b);
+            } while (!bFoundQuote && strCurr != "");
 
 
             if (bFoundQuote)
@@ -692,7 +668,6 @@ namespace Elmerio.Sal.Compiler
 
             lStrInputLen = strInput.Length;
             lChrPos = lStartPos;
-            bool b;
             do
             {
                 lChrPos = lChrPos + 1;
@@ -705,8 +680,7 @@ namespace Elmerio.Sal.Compiler
                 {
                     bDone = true;
                 }
-                b = !bDone && !bInvalidChar;
-            } while (b);
+            } while (!bDone && !bInvalidChar);
 
             lAdvanceBy = lChrPos - lStartPos;
             strTokenText = strInput.Substring(lStartPos, lAdvanceBy);
