@@ -618,7 +618,7 @@ public class Parser
 				{
 					if (lStartPos + 2 <= mcTokens.Count) 
 					{
-						if (mcTokens.Item(lStartPos + 2).TokenType == Token.SalTokenType.TokenLiteral && mcTokens.Item(lStartPos + 2).DataType == TokenDataType.TokenDataint) 
+						if (mcTokens.Item(lStartPos + 2).TokenType == Token.SalTokenType.TokenLiteral && mcTokens.Item(lStartPos + 2).DataType == TokenDataType.TokenDataInt) 
 						{
 							lColOffset = System.Convert.ToInt32(mcTokens.Item(lStartPos + 2).Text);
 							lEndPos = lStartPos + 3;

@@ -210,10 +210,10 @@ namespace Elmerio.Sal.Compiler
                     case TokenDataType.TokenDataNone:
                         strRet = "Missing Data Type";
                         break;
-                    case TokenDataType.TokenDatastring:
+                    case TokenDataType.TokenDataString:
                         strRet = "Literal(str): \"" + mstrText + "\"";
                         break;
-                    case TokenDataType.TokenDataint:
+                    case TokenDataType.TokenDataInt:
                         strRet = "Literal(int): " + mstrText;
                         break;
                     case TokenDataType.TokenDataDecimal:
@@ -281,13 +281,13 @@ namespace Elmerio.Sal.Compiler
             else if ((strData == STR_SINGLEQUOTE) || (strData == STR_QUOTE))
             {
                 // It's a string.
-                bFound = TokenizestringLiteralCS(strInput, lStartPos, ref lAdvanceBy, ref strTokenText, strData);
+                bFound = TokenizeStringLiteralCS(strInput, lStartPos, ref lAdvanceBy, ref strTokenText, strData);
                 eTokenType = SalTokenType.TokenLiteral;
-                eTokenDataType = TokenDataType.TokenDatastring;
+                eTokenDataType = TokenDataType.TokenDataString;
             }
             return bFound;
         }
-        // These TokenizestringLiteral routines take in the whole string and
+        // These TokenizeStringLiteral routines take in the whole string and
         // deal with removing any "stray" escape sequences.  I think a better approach
         // would be to run a pre-pass over the whole input file and correct all of the
         // strings, then work from that point on with the assumption that the
@@ -302,9 +302,9 @@ namespace Elmerio.Sal.Compiler
         /// <param name="lStartPos">Where to start</param>
         /// <param name="lAdvanceBy">OUT: how far to move</param>
         /// <param name="strTokenText">OUT: the string text</param>
-        /// <param name="strstringType">" or '</param>
+        /// <param name="strStringType">" or '</param>
         /// <returns>success indicator</returns>
-        bool TokenizestringLiteral(ref string strInput, int lStartPos, ref int lAdvanceBy, ref string strTokenText, string strstringType)
+        bool TokenizeStringLiteral(ref string strInput, int lStartPos, ref int lAdvanceBy, ref string strTokenText, string strStringType)
         {
             int lChrPos;
             bool bFoundQuote = false;
@@ -344,7 +344,7 @@ namespace Elmerio.Sal.Compiler
                         }
                         else
                         {
-                            if (strCurr == strstringType)
+                            if (strCurr == strStringType)
                             {
                                 bFoundQuote = true;
                             }
@@ -401,9 +401,9 @@ namespace Elmerio.Sal.Compiler
         /// <param name="lStartPos"></param>
         /// <param name="lAdvanceBy"></param>
         /// <param name="strTokenText"></param>
-        /// <param name="strstringType"></param>
+        /// <param name="strStringType"></param>
         /// <returns></returns>
-        bool TokenizestringLiteralCS(string strInput, int lStartPos, ref int lAdvanceBy, ref string strTokenText, string strstringType)
+        bool TokenizeStringLiteralCS(string strInput, int lStartPos, ref int lAdvanceBy, ref string strTokenText, string strStringType)
         {
             int lChrPos;
             bool bFoundQuote = false;
@@ -442,7 +442,7 @@ namespace Elmerio.Sal.Compiler
                         }
                         else
                         {
-                            if (strCurr == strstringType)
+                            if (strCurr == strStringType)
                             {
                                 bFoundQuote = true;
                             }
@@ -588,7 +588,7 @@ namespace Elmerio.Sal.Compiler
             // it's Floating.
 
             lStrInputLen = strInput.Length;
-            eTokenDataType = TokenDataType.TokenDataint;
+            eTokenDataType = TokenDataType.TokenDataInt;
 
             bRetVal = EatDigits(strInput, lStartPos, ref iTmpLen);
 

@@ -1,7 +1,7 @@
 namespace Elmerio.Sal.Compiler
 {
     public enum TokenDataType
-    { TokenDataNone, TokenDatastring, TokenDataint, TokenDataDecimal, TokenDataHex, TokenDataDate, TokenDataFloat}
+    { TokenDataNone, TokenDataString, TokenDataInt, TokenDataDecimal, TokenDataHex, TokenDataDate, TokenDataFloat}
 
     public enum DotType { NoDot=1, Dot, DoubleDot, FunCall}
 

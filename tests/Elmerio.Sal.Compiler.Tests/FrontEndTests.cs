@@ -19,11 +19,11 @@ namespace Elmerio.Sal.Compiler.Tests
             {
                 "TokenIdentifier TokenDataNone nTotal",
                 "TokenOperator TokenDataNone <=",
-                "TokenLiteral TokenDataint 10",
+                "TokenLiteral TokenDataInt 10",
                 "TokenOperator TokenDataNone !=",
                 "TokenIdentifier TokenDataNone x",
                 "TokenOperator TokenDataNone ||",
-                "TokenLiteral TokenDatastring a b",
+                "TokenLiteral TokenDataString a b",
                 "TokenLiteral TokenDataDecimal 3.5",
                 "TokenLiteral TokenDataHex 0x1F",
                 "TokenLiteral TokenDataDate 2024-05-01",
@@ -33,8 +33,8 @@ namespace Elmerio.Sal.Compiler.Tests
             Assert.Equal(new[] { "TokenIdentifier TokenDataNone nA", "TokenOperator TokenDataNone >" }, Tokens("nA >"));
             Assert.Equal(new[]
             {
-                "TokenLiteral TokenDatastring it's",
-                "TokenLiteral TokenDatastring a \\\"b\\\"",
+                "TokenLiteral TokenDataString it's",
+                "TokenLiteral TokenDataString a \\\"b\\\"",
                 "TokenIdentifier TokenDataNone x",
                 "TokenOperator TokenDataNone .",
             }, Tokens("'it\\'s' \"a \\\"b\\\"\" x."));

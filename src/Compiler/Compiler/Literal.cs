@@ -44,7 +44,7 @@ namespace Elmerio.Sal.Compiler
             {
                     // Decide what the data type of this literal is.
                     // Store that information as a converted type.
-                    case TokenDataType.TokenDataint:
+                    case TokenDataType.TokenDataInt:
                         if (!arrayIdx)
                             mConvertedType = SymbolTable.DataType.Number;
                         else
@@ -60,7 +60,7 @@ namespace Elmerio.Sal.Compiler
                         mConvertedType = SymbolTable.DataType.SalNumber;
                         break;
 
-                    case TokenDataType.TokenDatastring:
+                    case TokenDataType.TokenDataString:
                         mConvertedType = SymbolTable.DataType.String;
                      break;
             }
@@ -81,12 +81,12 @@ namespace Elmerio.Sal.Compiler
 
             switch (meDataType)
             {
-                case TokenDataType.TokenDatastring:
+                case TokenDataType.TokenDataString:
                     // This code escapes any existing y newline characters in the string, so that
                     // the string literal is not broken over multiple lines..
                     CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldstr, "\"" + mstrText.Replace(Environment.NewLine, "\\n") + "\"", mhItem);
                     break;
-                case TokenDataType.TokenDataint:
+                case TokenDataType.TokenDataInt:
                     if (mConvertedType == SymbolTable.DataType.Number)
                     {
                         CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I8, (mNegative ? "-" : "") + mstrText, mhItem);
@@ -186,7 +186,7 @@ namespace Elmerio.Sal.Compiler
             switch (constType)
             {
                 case SymbolTable.DataType.String:
-                    if (meDataType != TokenDataType.TokenDatastring)
+                    if (meDataType != TokenDataType.TokenDataString)
                     {
                         CompilationContext.ErrorEngine.Add(new ErrorItem(ErrorCode.CompileInvalidConstantType, ErrorSeverity.SevereError, mhItem, ""));
                         return "";
@@ -195,13 +195,13 @@ namespace Elmerio.Sal.Compiler
                     break;
                 case SymbolTable.DataType.Number:
                 case SymbolTable.DataType.SalNumber:
-                    if ((meDataType == TokenDataType.TokenDataDate) || (meDataType == TokenDataType.TokenDatastring))
+                    if ((meDataType == TokenDataType.TokenDataDate) || (meDataType == TokenDataType.TokenDataString))
                     {
                         CompilationContext.ErrorEngine.Add(new ErrorItem(ErrorCode.CompileInvalidConstantType, ErrorSeverity.SevereError, mhItem, ""));
                         return "";
                     }
 
-                    // Special case..  if the data type is TokenDatahex, then we want to resolve the 
+                    // Special case..  if the data type is TokenDataHex, then we want to resolve the 
                     // value to a true integer, so the assignment can fit in a Number or a Long
                     // or whatever..
                     if (meDataType == TokenDataType.TokenDataHex)
