@@ -101,13 +101,11 @@ namespace Elmerio.Sal.Compiler
                     // These get converted to a double (real).  This is a pain in the too.  We
                     // have a string with some unknown number of digits after the decimal.  
                     // In SAL, these get created by the 'construct(Number)' function.
-                    int indexOfDouble = mstrText.IndexOf(".");
-                    long lowWord;
+                    int indexOfDot = mstrText.IndexOf(".");
                     string strNum = mstrText.Replace(".", "");
-                    
-                    lowWord = Convert.ToInt64(strNum);
-                    CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4, "0x" + ((int)lowWord).ToString("x"), mhItem);        // This is the low order word
-                    CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4, "0x" + ((int)(lowWord >> 32)).ToString("x"), mhItem);        // This is the mid order word
+                    long unscaledValue = Convert.ToInt64(strNum);
+                    CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4, "0x" + ((int)unscaledValue).ToString("x"), mhItem);        // This is the low order word
+                    CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4, "0x" + ((int)(unscaledValue >> 32)).ToString("x"), mhItem);        // This is the mid order word
                     CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4_0, mhItem);        // This is the high order word, which is always 0
                     
                     // Load the sign.  This one is kind of useless..
@@ -119,8 +117,8 @@ namespace Elmerio.Sal.Compiler
                     // Load the 8 bit unsigned integer that has the exponent.  This is just going
                     // to be the distance of the decimal from the final digit of the number, I'd
                     // think, right?
-                    if (indexOfDouble >= 0)
-                        CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4_S, (strNum.Length - indexOfDouble).ToString(), mhItem);
+                    if (indexOfDot >= 0)
+                        CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4_S, (strNum.Length - indexOfDot).ToString(), mhItem);
                     else
                         CompilationContext.EmitEngine.AddCodeLine(OpCodes.Ldc_I4_0, mhItem);
 
@@ -206,10 +204,7 @@ namespace Elmerio.Sal.Compiler
                     // or whatever..
                     if (meDataType == TokenDataType.TokenDataHex)
                     {
-                        string strVal;
-                       
-                        strVal = Convert.ToInt32(mstrText, 16).ToString();
-                        return strVal;
+                        return Convert.ToInt32(mstrText, 16).ToString();
                     }
 
                     break;
