@@ -1052,7 +1052,7 @@ namespace Elmerio.Sal.Compiler
                 {
                     decLeft = Convert.ToDecimal(strLHS);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     CompilationContext.ErrorEngine.Add(
                         new ErrorItem(ErrorCode.SyntaxError, ErrorSeverity.SevereError, mhItem, strLHS));
@@ -1064,7 +1064,7 @@ namespace Elmerio.Sal.Compiler
                     {
                         decRight = Convert.ToDecimal(strRHS);
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
                         CompilationContext.ErrorEngine.Add(
                             new ErrorItem(ErrorCode.SyntaxError, ErrorSeverity.SevereError, mhItem, strRHS));
@@ -1710,11 +1710,11 @@ namespace Elmerio.Sal.Compiler
 
         }
 
-        private bool TypeIsLessThan(DataType typeInQuestion, DataType mininumType)
+        private bool TypeIsLessThan(DataType typeInQuestion, DataType minimumType)
         {
             // Adjusts for the priority of enumerated types, and returns true if the "typeInQuestion" is
-            // at a lower priority than the mininumType.
-            if (mininumType == DataType.DDECIMAL)
+            // at a lower priority than the minimumType.
+            if (minimumType == DataType.DDECIMAL)
             {
                 if (typeInQuestion != DataType.DDECIMAL)
                 {
@@ -1722,7 +1722,7 @@ namespace Elmerio.Sal.Compiler
                     return true;
                 }
             }
-            else if (mininumType == DataType.DNUM)
+            else if (minimumType == DataType.DNUM)
             {
                 if (typeInQuestion == DataType.DLONG)
                 {
@@ -1730,7 +1730,7 @@ namespace Elmerio.Sal.Compiler
                     return true;
                 }
             }
-            else if (mininumType == DataType.DSTRING)
+            else if (minimumType == DataType.DSTRING)
             {
                 if (typeInQuestion == DataType.DCOLUMNREFSTRING)
                 {
