@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection.Emit;
 using System.IO;
-using System.Diagnostics.SymbolStore;
 using Elmerio.Sal.SymbolTable;
 
 namespace Elmerio.Sal.Compiler
@@ -153,7 +152,7 @@ namespace Elmerio.Sal.Compiler
         public void AddCodeBranch(OpCode opBranchCode, int branchhItem, int associatedhItem)
         {
             mCount++;
-            mCodeLines.Add(new EmitItem(opBranchCode, (long)branchhItem, associatedhItem, mLineNumber));
+            mCodeLines.Add(new EmitItem(opBranchCode, branchhItem, associatedhItem, mLineNumber));
             mLineNumber++;
         }
 
@@ -323,7 +322,7 @@ namespace Elmerio.Sal.Compiler
         private void ResolveBranchDestinations()
         {
             int i;
-            string filename;
+            string label;
 
             for (i = 0; i < mCodeLines.Count; i++)
             {
@@ -331,17 +330,17 @@ namespace Elmerio.Sal.Compiler
                 {
                     if (mCodeLines[i].BranchhItem == END_OF_FUNCTION)
                     {
-                        filename = mCodeLines[mCodeLines.Count - 1].GetLineNumber();
+                        label = mCodeLines[mCodeLines.Count - 1].GetLineNumber();
                     }
                     else if (mCodeLines[i].BranchhItem == END_OF_FUNCTION_WITH_RETURN)
                     {
-                        filename = mCodeLines[mReturnValueIndex].GetLineNumber();
+                        label = mCodeLines[mReturnValueIndex].GetLineNumber();
                     }
                     else
                     {
-                        filename = FindILLine(mCodeLines[i].BranchhItem);
+                        label = FindILLine(mCodeLines[i].BranchhItem);
                     }
-                    mCodeLines[i] = new EmitItem(mCodeLines[i].Code, filename, mCodeLines[i].hItem, mCodeLines[i].LineNum);
+                    mCodeLines[i] = new EmitItem(mCodeLines[i].Code, label, mCodeLines[i].hItem, mCodeLines[i].LineNum);
                 }
             }
         }
