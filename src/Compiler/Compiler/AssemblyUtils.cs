@@ -27,8 +27,7 @@ namespace Elmerio.Sal.Compiler
             IDictionary<string, Assembly> cache = AssemblyCache;
 
             string[] libs = Directory.GetFiles(LIB_DIR, "*.dll");
-            List<string> libNames = new List<string>(libs);
-            foreach (string lib in libNames)
+            foreach (string lib in libs)
             {
                 string name = new FileInfo(lib).Name;
                 string destination = Path.Combine(outputPath, name);

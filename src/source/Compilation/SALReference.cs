@@ -296,7 +296,7 @@ namespace Elmerio.Sal.Compiler
 		{
 			for (int index = mScopeList.Count - 1; index >= 0; index--)
 			{
-				ScopeSwitchInfo switchInfo = (ScopeSwitchInfo)mScopeList[index];
+				ScopeSwitchInfo switchInfo = mScopeList[index];
 
 				switch (switchInfo.SwitchType)
 				{
