@@ -27,7 +27,7 @@ public class Parser
 				{
 					objRef = (SALReference) expTemp.Singleton;
 					expTemp = null;
-					if (PopOpToken(lStart) == "=") 
+					if (PeekOpToken(lStart) == "=") 
 					{
 						lStart++;
 					}
@@ -83,8 +83,8 @@ public class Parser
 	    SALExpression exp;
 		int pos = 0;
 		SALExpression expNew;
-	    exp = ParseExp1(lStartPos, ref pos);
-	    string opTok = PopOpToken(pos).ToUpper();
+	    exp = ParseNotOrNew(lStartPos, ref pos);
+	    string opTok = PeekOpToken(pos).ToUpper();
 	    if (opTok == "AND" || opTok == "OR") 
 		{
 		    expNew = new SALExpression();
@@ -101,14 +101,14 @@ public class Parser
     }
 
 
-    private SALExpression ParseExp1(int lStartPos, ref int lEndPos) 
+    private SALExpression ParseNotOrNew(int lStartPos, ref int lEndPos) 
 	{
 		SALExpression exp, exp2;
 	    int lPos = lStartPos;
-	    if (PopOpToken(lPos).ToUpper() == "NOT") 
+	    if (PeekOpToken(lPos).ToUpper() == "NOT") 
 		{
 			exp = new SALExpression();
-			exp2 = ParseExp1(lPos + 1, ref lEndPos);
+			exp2 = ParseNotOrNew(lPos + 1, ref lEndPos);
 			if(exp2.OpType == OperatorType.OpEquals)
 			{
 				exp2.OpType = OperatorType.OpNotEquals;
@@ -119,20 +119,20 @@ public class Parser
 				exp.InitVals(OperatorType.OpNot, exp2, null);
 			}
 	    }
-	    else if (PopOpToken(lPos) == "new" && PopOpToken(lPos + 1) != "(")
+	    else if (PeekOpToken(lPos) == "new" && PeekOpToken(lPos + 1) != "(")
 		{ 
 			exp = new SALExpression();
-			exp2 = ParseExp1(lPos + 1, ref lEndPos);
+			exp2 = ParseNotOrNew(lPos + 1, ref lEndPos);
 		    exp.InitVals(OperatorType.OpNew, exp2, null);
 	    }
 	    else
 		{
-		    exp = ParseExp2(lStartPos, ref lEndPos);
+		    exp = ParseComparison(lStartPos, ref lEndPos);
 		}
 	    return exp;
     }
 
-    private SALExpression ParseExp2(int lStartPos, ref int lEndPos) 
+    private SALExpression ParseComparison(int lStartPos, ref int lEndPos) 
 	{
 	    SALExpression exp;
 	    int lPos = 0;
@@ -141,9 +141,9 @@ public class Parser
 			OperatorType.OpConcat;
 		SALExpression expExcess = null;
 
-	    exp = ParseExp3(lStartPos, ref lPos, true, ref expExcess);
+	    exp = ParseAdditive(lStartPos, ref lPos, true, ref expExcess);
 		bool foundOp = true;
-		switch (PopOpToken(lPos)) 
+		switch (PeekOpToken(lPos)) 
 		{
 		case "=":
 			byOpType = OperatorType.OpEquals;
@@ -170,7 +170,7 @@ public class Parser
 		if (foundOp) 
 		{
 			expNew = new SALExpression();
-			expNew.InitVals(byOpType, exp, ParseExp2(lPos + 1, ref lPos));
+			expNew.InitVals(byOpType, exp, ParseComparison(lPos + 1, ref lPos));
 		}
 		else 
 		{
@@ -182,7 +182,7 @@ public class Parser
 	}
 
 
-    private SALExpression ParseExp3(int lStartPos, ref int lEndPos, bool bIsFirstCall, ref SALExpression objPrev) 
+    private SALExpression ParseAdditive(int lStartPos, ref int lEndPos, bool bIsFirstCall, ref SALExpression objPrev) 
 	{
 	    SALExpression exp, expNew, expNew2;
 	    int lPos;
@@ -193,14 +193,14 @@ public class Parser
 	    lPos = lStartPos;
 	    if (bIsFirstCall) 
 		{
-		    exp = ParseExp4(lPos, ref lPos, true, ref expExcess);
+		    exp = ParseMultiplicative(lPos, ref lPos, true, ref expExcess);
 	    }
 	    else 
 		{
 		    exp = objPrev;
 	    }
 	    bool pbFound = true;
-		switch(PopOpToken(lPos))
+		switch(PeekOpToken(lPos))
 		{
 			case "+":
 			    byOpType = OperatorType.OpAdd;
@@ -219,10 +219,10 @@ public class Parser
 
 	    if (pbFound) 
 		{
-		    expNew = ParseExp4(lPos + 1, ref lPos, true, ref expExcess);
+		    expNew = ParseMultiplicative(lPos + 1, ref lPos, true, ref expExcess);
 		    expNew2 = new SALExpression();
 		    expNew2.InitVals(byOpType, exp, expNew);
-		    expNew = ParseExp3(lPos, ref lPos, false, ref expNew2);
+		    expNew = ParseAdditive(lPos, ref lPos, false, ref expNew2);
 	    }
 	    else 
 		{
@@ -233,7 +233,7 @@ public class Parser
 	}
 
 
-    private SALExpression ParseExp4(int lStartPos, ref int lEndPos, bool bIsFirstCall, ref SALExpression objPrev) 
+    private SALExpression ParseMultiplicative(int lStartPos, ref int lEndPos, bool bIsFirstCall, ref SALExpression objPrev) 
 	{
 	    SALExpression exp, expNew, expNew2;
 	    int lPos;
@@ -244,14 +244,14 @@ public class Parser
 	    lPos = lStartPos;
 	    if (bIsFirstCall) 
 		{
-		    exp = ParseExp5(lPos, ref lPos, true, ref expExcess);
+		    exp = ParseBitwise(lPos, ref lPos, true, ref expExcess);
 	    }
 	    else 
 		{
 		    exp = objPrev;
 	    }
 	    bool pbFound = true;
-		switch(PopOpToken(lPos))
+		switch(PeekOpToken(lPos))
 		{
 			case "*":
 			    byOpType = OperatorType.OpMultiply;
@@ -267,10 +267,10 @@ public class Parser
 
 	    if (pbFound) 
 		{
-		    expNew = ParseExp5(lPos + 1, ref lPos, true, ref expExcess);
+		    expNew = ParseBitwise(lPos + 1, ref lPos, true, ref expExcess);
 		    expNew2 = new SALExpression();
 		    expNew2.InitVals(byOpType, exp, expNew);
-		    expNew = ParseExp4(lPos, ref lPos, false, ref expNew2);
+		    expNew = ParseMultiplicative(lPos, ref lPos, false, ref expNew2);
 	    }
 	    else 
 		{
@@ -280,7 +280,7 @@ public class Parser
 	    return expNew;
 	}
 
-    private SALExpression ParseExp5(int lStartPos, ref int lEndPos, bool bIsFirstCall, ref SALExpression objPrev) 
+    private SALExpression ParseBitwise(int lStartPos, ref int lEndPos, bool bIsFirstCall, ref SALExpression objPrev) 
 	{
 	    SALExpression exp, expNew, expNew2;
 	    int lPos;
@@ -290,14 +290,14 @@ public class Parser
 	    lPos = lStartPos;
 	    if (bIsFirstCall) 
 		{
-		    exp = ParseExp6(lPos, ref lPos);
+		    exp = ParseUnary(lPos, ref lPos);
 	    }
 	    else 
 		{
 		    exp = objPrev;
 	    }
 	    bool pbFound = true;
-		switch(PopOpToken(lPos))
+		switch(PeekOpToken(lPos))
 		{
 			case "&":
 			    byOpType = OperatorType.OpBitAnd;
@@ -313,10 +313,10 @@ public class Parser
 
 	    if (pbFound) 
 		{
-		    expNew = ParseExp6(lPos + 1, ref lPos);
+		    expNew = ParseUnary(lPos + 1, ref lPos);
 		    expNew2 = new SALExpression();
 		    expNew2.InitVals(byOpType, exp, expNew);
-		    expNew = ParseExp5(lPos, ref lPos, false, ref expNew2);
+		    expNew = ParseBitwise(lPos, ref lPos, false, ref expNew2);
 	    }
 	    else 
 		{
@@ -327,22 +327,22 @@ public class Parser
 	}
 
 
-    private SALExpression ParseExp6(int lStartPos, ref int lEndPos) 
+    private SALExpression ParseUnary(int lStartPos, ref int lEndPos) 
 	{
 	    SALExpression expNew;
 	    int lPos = lStartPos;
 	    /* Parse a unary '-+' level operator */
 	
-	    if (PopOpToken(lPos) == "-") 
+	    if (PeekOpToken(lPos) == "-") 
 		{
 		    expNew = new SALExpression();
-		    expNew.InitVals(OperatorType.OpUnaryMinus, ParseExp6(lPos + 1, ref lEndPos),
+		    expNew.InitVals(OperatorType.OpUnaryMinus, ParseUnary(lPos + 1, ref lEndPos),
 				    null);
 	    }
-	    else if (PopOpToken(lPos) == "+") 
+	    else if (PeekOpToken(lPos) == "+") 
 		{
 		    expNew = new SALExpression();
-		    expNew.InitVals(OperatorType.OpUnaryPlus, ParseExp6(lPos + 1, ref lEndPos),
+		    expNew.InitVals(OperatorType.OpUnaryPlus, ParseUnary(lPos + 1, ref lEndPos),
 				    null);
 	    }
 	    else
@@ -358,11 +358,11 @@ public class Parser
 		SALFunctionCall funcNew = null;
 		int lPos = 0;
 		expFirst = ParseSingleton(lStartPos, ref lPos);
-		if (PopOpToken(lPos) == "(" && expFirst.ExpressionType == SALExpression.ExpType.ExpTypeReference) 
+		if (PeekOpToken(lPos) == "(" && expFirst.ExpressionType == SALExpression.ExpType.ExpTypeReference) 
 		{ //is a function call.		
 			SalExpressionList args = new SalExpressionList();
 			ParseArgList(lPos + 1, ref lPos, args);
-			if(PopOpToken(lPos) != ")")
+			if(PeekOpToken(lPos) != ")")
 			{
 				throw new SALParseException(ErrorCode.ParserErrMissingParen, ErrorSeverity.SevereError);
 			}
@@ -372,7 +372,7 @@ public class Parser
 			funcNew.args = args;
 			funcNew.FunctionRef = (SALReference)(expFirst.Singleton);
 
-			string tokenInfo = PopOpToken(lPos);
+			string tokenInfo = PeekOpToken(lPos);
 			if(tokenInfo == ".." || tokenInfo == ".")
 			{
 				expTemp = this.ParseFunctionCall(lPos + 1, ref lPos);
@@ -431,7 +431,7 @@ public class Parser
     private bool ParseArgList(int lStartPos, ref int lEndPos, SalExpressionList cArgs) 
 	{
 	    int lPos = 0;
-	    if (PopOpToken(lStartPos) == ")") 
+	    if (PeekOpToken(lStartPos) == ")") 
 		{
 		    lEndPos = lStartPos;
 	    }
@@ -447,11 +447,11 @@ public class Parser
     private bool ParseMoreArgs(int lStartPos, ref int lEndPos, SalExpressionList cArgs) 
 	{
 	    int lPos = 0;
-	    if (PopOpToken(lStartPos) == ")") 
+	    if (PeekOpToken(lStartPos) == ")") 
 		{
 		    lEndPos = lStartPos;
 	    }
-	    else if (PopOpToken(lStartPos) == ",") 
+	    else if (PeekOpToken(lStartPos) == ",") 
 		{
 		    SALExpression exp = ParseExp(lStartPos + 1, ref lPos);
 		    cArgs.Add(exp);
@@ -466,7 +466,7 @@ public class Parser
 	    int lPos;
 	    int lPos2 = 0;
 	    lPos = lStartPos;
-		string tokenInfo = PopOpToken(lPos);
+		string tokenInfo = PeekOpToken(lPos);
 	    switch (tokenInfo) 
 		{
 		case "Literal":
@@ -478,7 +478,7 @@ public class Parser
 			break;
 		case "(":
 			expNew = ParseExp(lPos + 1, ref lPos2);
-			if (PopOpToken(lPos2) == ")") 
+			if (PeekOpToken(lPos2) == ")") 
 			{
 				lPos2++;
 			}
@@ -486,7 +486,7 @@ public class Parser
 			{
 				throw new SALParseException(ErrorCode.ParserErrMissingParen, ErrorSeverity.SevereError);
 			}
-			tokenInfo = PopOpToken(lPos2);
+			tokenInfo = PeekOpToken(lPos2);
 			if (tokenInfo == "." || tokenInfo == "..") 
 			{
 				expNew = ParseReference(lPos, ref lPos2);
@@ -517,9 +517,9 @@ public class Parser
 	    SALExpression expNew;
 	    SALReference refNew = null;
 	
-	    if (PopOpToken(lStartPos) == "..") 
+	    if (PeekOpToken(lStartPos) == "..") 
 		{
-		    if (PopOpToken(lStartPos + 1) == "ID") 
+		    if (PeekOpToken(lStartPos + 1) == "ID") 
 			{
 				refNew = new SALReference();
 			    refNew.BaseText = mcTokens.Item(lStartPos + 1).Text;
@@ -543,18 +543,18 @@ public class Parser
 	    SALReference refNew1 = null;
 	    SALReference refNew2 = null;
 	    SALReference refNew;
-		string byDotType = "";
+		string strDotType = "";
 	
-	    if (PopOpToken(lStartPos) == "(") 
+	    if (PeekOpToken(lStartPos) == "(") 
 		{
 		    refNew1 = ParseRefRecursive(lStartPos + 1, ref lPos);
-		    if (PopOpToken(lPos) == ")" && PopOpToken(lPos + 1).StartsWith(".")) 
+		    if (PeekOpToken(lPos) == ")" && PeekOpToken(lPos + 1).StartsWith(".")) 
 			{
-			    byDotType = PopOpToken(lPos + 1);
+			    strDotType = PeekOpToken(lPos + 1);
 				refNew2 = ParseRefRecursive(lPos + 2, ref lEndPos);
 			    
 		    }
-		    else if (PopOpToken(lPos) == ")") 
+		    else if (PeekOpToken(lPos) == ")") 
 			{
 				throw new SALParseException(ErrorCode.ParserErrMissingDot, ErrorSeverity.SevereError);
 		    }
@@ -566,8 +566,8 @@ public class Parser
 	    else if (mcTokens.Item(lStartPos).TokenType == Token.SalTokenType.TokenIdentifier) 
 		{
 		    refNew1 = ParseSingleRef(lStartPos, ref lPos);
-		    byDotType = PopOpToken(lPos);
-		    if (byDotType == "." || byDotType == "..") 
+		    strDotType = PeekOpToken(lPos);
+		    if (strDotType == "." || strDotType == "..") 
 			{
 		    	refNew2 = ParseRefRecursive(lPos + 1, ref lEndPos);
 		    }
@@ -576,10 +576,10 @@ public class Parser
 				lEndPos = lPos;
 		    }
 	    }
-	    if (byDotType == "." || byDotType == "..") 
+	    if (strDotType == "." || strDotType == "..") 
 		{
 		    SALReference temp = new SALReference();
-		    if (byDotType == ".") 
+		    if (strDotType == ".") 
 			{
 				temp.RefDotType = DotType.Dot;
 			}
@@ -607,14 +607,14 @@ public class Parser
 			SALReference refSingle;
 			int lColOffset = 0;
 	    
-			if (PopOpToken(lStartPos) == "ID") 
+			if (PeekOpToken(lStartPos) == "ID") 
 			{
-				if (PopOpToken(lStartPos + 1) == "[") 
+				if (PeekOpToken(lStartPos + 1) == "[") 
 				{
 					cExpList = new System.Collections.ArrayList();
 					ParseArrayRef(lStartPos + 2, ref lEndPos, ref cExpList);
 				}
-				else if (PopOpToken(lStartPos + 1) == "#") 
+				else if (PeekOpToken(lStartPos + 1) == "#") 
 				{
 					if (lStartPos + 2 <= mcTokens.Count) 
 					{
@@ -669,11 +669,11 @@ public class Parser
 		{
 			exp = ParseExp(lPos, ref lPos);
 		cArgs.Add(exp);
-		if (PopOpToken(lPos) == ",") 
+		if (PeekOpToken(lPos) == ",") 
 		{
 		    lPos = lPos + 1;
 		}
-		else if (PopOpToken(lPos) == "]") 
+		else if (PeekOpToken(lPos) == "]") 
 		{
 		    lEndPos = lPos + 1;
 		    gotCloseBrack = true;
@@ -690,7 +690,7 @@ public class Parser
 	#region Helper functions
 
 	
-	private string PopOpToken(int lPos) 
+	private string PeekOpToken(int lPos) 
 	{
 		if(lPos < mcTokens.Count){
 		    switch (mcTokens.Item(lPos).TokenType) 
