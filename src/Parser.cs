@@ -616,7 +616,7 @@ public class Parser
 				}
 				else if (PeekOpToken(lStartPos + 1) == "#") 
 				{
-					if (lStartPos + 2 <= mcTokens.Count) 
+					if (lStartPos + 2 < mcTokens.Count) 
 					{
 						if (mcTokens.Item(lStartPos + 2).TokenType == Token.SalTokenType.TokenLiteral && mcTokens.Item(lStartPos + 2).DataType == TokenDataType.TokenDataInt) 
 						{

@@ -1089,6 +1089,12 @@ namespace Elmerio.Sal.Compiler
                         return strLHS + strRHS;
                     }
                 case OperatorType.OpDivide:
+                    if (decRight == 0)
+                    {
+                        CompilationContext.ErrorEngine.Add(
+                            new ErrorItem(ErrorCode.SyntaxError, ErrorSeverity.SevereError, mhItem, strRHS));
+                        return "";
+                    }
                     return (decLeft / decRight).ToString();
                 case OperatorType.OpMultiply:
                     return (decLeft * decRight).ToString();

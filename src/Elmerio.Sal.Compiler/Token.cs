@@ -168,7 +168,7 @@ namespace Elmerio.Sal.Compiler
                             strTokenText = strInput.Substring(lChrPos + 1, lStrInputLen - lChrPos - 1);
                             eTokenType = SalTokenType.TokenComment;
                             eTokenDataType = TokenDataType.TokenDataNone;
-                            lAdvanceBy = lStrInputLen - lChrPos + 1;
+                            lAdvanceBy = lStrInputLen - lChrPos;
                         }
                         break;
                     default:
@@ -553,6 +553,10 @@ namespace Elmerio.Sal.Compiler
                     strTokenText = gstrHexLitPrefix + strInput.Substring(lStartPos + 2, lTmpLen);
                     eTokenDataType = TokenDataType.TokenDataHex;
                 }
+                else
+                {
+                    bRetVal = TokenizeNumber(strInput, ref eTokenDataType, lStartPos, ref lAdvanceBy, ref strTokenText);
+                }
             }
             else
             {
@@ -619,7 +623,7 @@ namespace Elmerio.Sal.Compiler
                 {
                     lExpPos = lCurrPos;
                     lCurrPos = lCurrPos + 1;
-                    strNextChar = strInput.Substring(lCurrPos, 1);
+                    strNextChar = lCurrPos < lStrInputLen ? strInput.Substring(lCurrPos, 1) : "";
                     if (strNextChar == "-" || strNextChar == "+")
                     {
                         lCurrPos = lCurrPos + 1;

@@ -108,7 +108,8 @@ namespace Elmerio.Sal.Compiler.Tests
             Assert.Empty(CompilationContext.ErrorEngine.Items);
 
             Assert.Equal("", app.Expression("TITLE").ResolveConstant(DataType.currency, app.Table, 3));
-            Assert.Equal(ErrorCode.CompileInvalidConstantType, Assert.Single(CompilationContext.ErrorEngine.Items).Code);
+            Assert.Equal("", app.Expression("MAX_ITEMS / (5 - 5)").ResolveConstant(DataType.currency, app.Table, 4));
+            Assert.Equal(new[] { ErrorCode.CompileInvalidConstantType, ErrorCode.SyntaxError }, CompilationContext.ErrorEngine.Items.Select(i => i.Code));
         }
 
         [Fact]

@@ -38,7 +38,12 @@ namespace Elmerio.Sal.Compiler.Tests
                 "TokenIdentifier TokenDataNone x",
                 "TokenOperator TokenDataNone .",
             }, Tokens("'it\\'s' \"a \\\"b\\\"\" x."));
-            Assert.Equal("TokenIdentifier TokenDataNone x", Tokens("n = 0x").Last());
+            Assert.Equal(new[] { "TokenLiteral TokenDataInt 0", "TokenIdentifier TokenDataNone x" }, Tokens("n = 0x").Skip(2));
+            Assert.Equal(new[] { "TokenLiteral TokenDataInt 1", "TokenIdentifier TokenDataNone E" }, Tokens("1E"));
+
+            int end = 0;
+            Assert.True(new Token().Tokenize("a ! done", 2, ref end));
+            Assert.Equal(8, end);
         }
 
         [Fact]
@@ -85,6 +90,7 @@ namespace Elmerio.Sal.Compiler.Tests
         [InlineData("a b", false, ErrorCode.ParserErrExtraTokens)]
         [InlineData("a +", false, ErrorCode.ParserErrMissingOperand)]
         [InlineData("n[1", false, ErrorCode.ParserErrMissingCloseBrack)]
+        [InlineData("a#", false, ErrorCode.ParserErrMissingIntegerAfterPound)]
         [InlineData("nTotal 1", true, ErrorCode.ParserErrMissingEQIn)]
         [InlineData("1 = a", true, ErrorCode.ParserErrLeftExpNotRef)]
         public void ParseErrorsGiveTheirCode(string text, bool isSet, ErrorCode expected)

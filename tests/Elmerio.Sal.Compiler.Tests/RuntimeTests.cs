@@ -25,9 +25,11 @@ namespace Elmerio.Sal.Compiler.Tests
                 AssemblyUtils.CopyRequiredLibs(output);
                 Assert.True(File.Exists(Path.Combine(output, "SalRuntime.dll")));
                 Assert.Contains(AssemblyUtils.GetRequiredLibs(), a => a.Location == Path.Combine(output, "SalRuntime.dll"));
+                Assert.Equal(Path.Combine(output, "SalRuntime.dll"), AssemblyUtils.GetAssembly("SalRuntime.dll").Location);
 
                 AssemblyUtils.LoadRequiredLibs(appDir);
                 Assert.Contains(AssemblyUtils.GetRequiredLibs(), a => a.Location == Path.Combine(appDir, "SalApp.dll"));
+                Assert.Equal(Path.Combine(appDir, "SalApp.dll"), AssemblyUtils.GetAssembly("SalApp.dll").Location);
 
                 Exception e = Assert.Throws<Exception>(() => AssemblyUtils.CopyRequiredLibs(Path.Combine(output, "missing")));
                 Assert.Contains("is not a valid path", e.Message);

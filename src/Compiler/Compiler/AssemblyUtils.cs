@@ -49,7 +49,7 @@ namespace Elmerio.Sal.Compiler
                     if (!cache.ContainsKey(name))
                     {
                         Assembly assembly = Assembly.LoadFile(new FileInfo(destination).FullName);
-                        cache[compType + name] = assembly;
+                        cache[name] = assembly;
                     }
                 }
             }
@@ -71,7 +71,7 @@ namespace Elmerio.Sal.Compiler
                 if (!cache.ContainsKey(name))
                 {
                     Assembly assembly = Assembly.LoadFile(new FileInfo(libPath).FullName);
-                    cache[CompileTarget.WPF + name] = assembly;
+                    cache[name] = assembly;
                 }
             }
         }
